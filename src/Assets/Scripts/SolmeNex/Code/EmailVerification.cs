@@ -106,6 +106,7 @@ public class EmailVerification : MonoBehaviour
                 // 底排如果是空的，就留一个透明格子
                 GameObject emptyObj = new GameObject("Btn_Empty");
                 emptyObj.transform.SetParent(gridContainer.transform, false);
+                emptyObj.AddComponent<RectTransform>();
                 continue;
             }
 
