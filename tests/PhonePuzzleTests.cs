@@ -175,7 +175,7 @@ public class PhonePuzzleTests
         string code = monitor.text;
         float before = QYGameManager.Instance.CurrentTime;
 
-        Type(code[0] == '1' ? "2" + code.Substring(1) : "1" + code.Substring(1));
+        Type(WrongCode(code));
         Host.Run(0.3f);
         Assert.InRange(before - QYGameManager.Instance.CurrentTime, 5.3f, 5.5f);
         Assert.False(Find("FailPanel").activeSelf);
@@ -194,7 +194,7 @@ public class PhonePuzzleTests
         TMPro.TMP_Text monitor = OpenEmailCode();
         MorseCodeGameRuntime.UnlockComputer();
 
-        Type(monitor.text[0] == '1' ? "222222" : "111111");
+        Type(WrongCode(monitor.text));
         Host.Run(0.3f);
         Assert.InRange(Video.time, 192.0, 192.5);
 
@@ -213,7 +213,7 @@ public class PhonePuzzleTests
         Host.Run(29f);
         Assert.True(QYGameManager.Instance.IsGameOver);
 
-        Type(monitor.text[0] == '1' ? "222222" : "111111");
+        Type(WrongCode(monitor.text));
         Host.Run(0.3f);
         Assert.Equal(0f, QYGameManager.Instance.CurrentTime);
         Assert.Equal("挑战失败", Text("FailTitle"));

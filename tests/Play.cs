@@ -61,6 +61,8 @@ public static class Play
         }
     }
 
+    public static string WrongCode(string code) => code[0] == '1' ? "222222" : "111111";
+
     public static GameObject TopHit(Vector2 point)
     {
         List<RaycastResult> results = new List<RaycastResult>();
