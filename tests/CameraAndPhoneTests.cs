@@ -67,7 +67,7 @@ public class CameraAndPhoneTests
         Transform hold = Find("HoldTarget").transform;
         Transform desktop = Find("Desktop").transform;
         Vector2 empty = new[] { new Vector3(550f, 1150f, 0f), new Vector3(-550f, 1150f, 0f), new Vector3(550f, -1150f, 0f), new Vector3(-550f, -1150f, 0f) }
-            .Select(corner => OnScreen(desktop, corner))
+            .Select(corner => (Vector2)Camera.main.WorldToScreenPoint(desktop.TransformPoint(corner)))
             .First(point => TopHit(point) == desktop.gameObject);
 
         Host.Click(empty);

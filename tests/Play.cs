@@ -70,8 +70,6 @@ public static class Play
         return results.Count > 0 ? results[0].gameObject : null;
     }
 
-    public static Vector2 OnScreen(Transform t, Vector3 local) => Camera.main.WorldToScreenPoint(t.TransformPoint(local));
-
     public static DepthOfField DepthOfField()
     {
         Find("Global Volume").GetComponent<Volume>().profile.TryGet(out DepthOfField dof);
