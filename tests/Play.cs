@@ -15,6 +15,7 @@ public static class Play
 {
     public static void Load()
     {
+        Random.InitState(30);
         Host.LoadScene("Main", Scene.Build);
         MorseCodeGameRuntime.ResetGlobalState();
     }

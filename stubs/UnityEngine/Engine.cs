@@ -192,7 +192,6 @@ namespace UnityEngine
             Input.held = false;
             Input.wasHeld = false;
             Input.keys.Clear();
-            Random.Seed(30);
         }
 
         // 克隆整棵子树：物体内部的引用指向克隆体，UnityEvent 换成新的（运行时添加的监听不复制）

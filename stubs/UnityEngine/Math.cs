@@ -287,12 +287,12 @@ namespace UnityEngine
         }
     }
 
-    // 每次 Host.LoadScene 重新播种，回放可以复现
+    // 程序启动时按时钟播种一次（同 Unity）；测试用 InitState 固定抽取
     public static class Random
     {
-        private static System.Random generator = new System.Random(0);
+        private static System.Random generator = new System.Random(Environment.TickCount);
 
-        internal static void Seed(int seed)
+        public static void InitState(int seed)
         {
             generator = new System.Random(seed);
         }
