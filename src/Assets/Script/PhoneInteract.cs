@@ -75,6 +75,12 @@ public class PhoneInteract : MonoBehaviour
             return;
         }
 
+        // 带着终点预览进入运行时，先回到预览前记下的原位，再记录为放回的位置
+        if (previewEndPosition && hasStoredPreviewPose)
+        {
+            RestoreStoredPose();
+        }
+
         StoreCurrentPose();
         previewEndPosition = false;
     }
@@ -235,6 +241,7 @@ public class PhoneInteract : MonoBehaviour
         transform.position = storedWorldPosition;
         transform.rotation = storedWorldRotation;
         transform.localScale = storedLocalScale;
+        hasStoredPreviewPose = false; // 还原一次即可，之后允许在编辑器里自由摆放
     }
 
     private void GetTargetWorldPose(out Vector3 targetPosition, out Quaternion targetRotation)
