@@ -8,7 +8,7 @@ using UnityEngine.Video;
 public class QYGameManager : MonoBehaviour
 {
     [Header("Settings")]
-    public float startingTime = 30f; // 改为30s挑战
+    public float startingTime = 30f; // 30s挑战
 
     [Tooltip("成功时视频跳到这里，单位秒")]
     public double successVideoTime = 150.0;

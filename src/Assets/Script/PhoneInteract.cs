@@ -24,7 +24,7 @@ public class PhoneInteract : MonoBehaviour
 
     [Header("Interactive Feedback")]
     [Tooltip("点击手机时的回馈音效")]
-    public AudioClip clickSound;         // 新增：点击音效
+    public AudioClip clickSound;         // 点击音效
     private AudioSource audioSource;      // 用于播放音效
 
     [SerializeField, HideInInspector] private Vector3 storedWorldPosition;
@@ -39,7 +39,7 @@ public class PhoneInteract : MonoBehaviour
     private bool isAtTarget;
     private bool isUnlockingStarted;
     
-    // --- 以下是新增的交互反馈变量 ---
+    // --- 以下是交互反馈变量 ---
     // 纯代码反馈姿态，这样就算点击打断协程也不会把手机转角永久锁死
     private Quaternion feedbackRotation = Quaternion.identity;
     public GameObject lockMinigame; // 拖入场景里的手机解锁小游戏对象
@@ -202,7 +202,7 @@ public class PhoneInteract : MonoBehaviour
             phoneCollider = GetComponent<Collider>();
         }
 
-        // 步骤 4: 景深控制
+        // 景深控制
         if (globalVolume != null && globalVolume.profile != null)
         {
             // 寻求 Global Volume 里面的景深组件
@@ -265,7 +265,7 @@ public class PhoneInteract : MonoBehaviour
         transform.localScale = storedLocalScale;
     }
 
-    // --- 核心1：拿起动画 ---
+    // --- 拿起动画 ---
     private IEnumerator PickUpAnimationRoutine()
     {
         if (isMotionAnimating)
@@ -335,7 +335,7 @@ public class PhoneInteract : MonoBehaviour
         isMotionAnimating = false;
     }
 
-    // --- 核心2：景深对焦动画 (为了更好的沉浸感，不要瞬间转，加一个小过渡) ---
+    // --- 景深对焦动画 (为了更好的沉浸感，不要瞬间转，加一个小过渡) ---
     private IEnumerator FocusDepthOfFieldRoutine()
     {
         EnableDepthOfFieldOverrides();
@@ -382,7 +382,7 @@ public class PhoneInteract : MonoBehaviour
     {
         isUnlockingStarted = true; // 标记已经正式进入解锁阶段，禁用二次点击
 
-        // 1. 关闭手机碰撞
+        // 关闭手机碰撞
         if (phoneCollider != null)
         {
             phoneCollider.enabled = false;
@@ -394,7 +394,7 @@ public class PhoneInteract : MonoBehaviour
             audioSource.PlayOneShot(clickSound);
         }
 
-        // 4. 手机弹开、下俯特效 (加速)
+        // 手机弹开、下俯特效 (加速)
         float pushDuration = 0.15f;
         float pushElapsed = 0f;
         
