@@ -151,7 +151,7 @@ public class EmailVerification : MonoBehaviour
         isBusy = false;
         
         // 每次界面启用时，生成一个全新的随机验证码
-        targetCode = UnityEngine.Random.Range(100000, 999999).ToString();
+        targetCode = Random.Range(100000, 999999).ToString();
         
         // 监听电脑启动事件
         MorseCodeGameRuntime.OnComputerUnlocked -= HandleComputerUnlocked;

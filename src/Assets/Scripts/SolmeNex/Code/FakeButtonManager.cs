@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// 管理"找真按钮"界面
 /// 依赖 LoadingManager 跳转到"身份验证"
 /// </summary>
-using UnityEngine.EventSystems;
 public class FakeButtonManager : MonoBehaviour
 {
     [Header("配置")]
@@ -124,7 +124,7 @@ public class FakeButtonManager : MonoBehaviour
         if (isSolved) return;
         // 选错了：音效 + 闪一下红 + 微震
         if (audioSource && errorSound) audioSource.PlayOneShot(errorSound);
-        UnityEngine.UI.Image img = fakeBtn.GetComponent<UnityEngine.UI.Image>();
+        Image img = fakeBtn.GetComponent<Image>();
         if (img != null) img.color = new Color(0.8f, 0.2f, 0.2f, 1f);
         StartCoroutine(ShakeRoutine(fakeBtn.GetComponent<RectTransform>()));
     }
@@ -149,7 +149,7 @@ public class FakeButtonManager : MonoBehaviour
         if (isSolved) return;
         isSolved = true;
         if (audioSource && correctSound) audioSource.PlayOneShot(correctSound);
-        UnityEngine.UI.Image img = trueButtonTemplate.GetComponent<UnityEngine.UI.Image>();
+        Image img = trueButtonTemplate.GetComponent<Image>();
         if (img != null) img.color = Color.green;
         StartCoroutine(ClearAndTransitionRoutine());
     }

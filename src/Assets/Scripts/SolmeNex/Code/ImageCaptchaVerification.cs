@@ -154,7 +154,7 @@ public class ImageCaptchaVerification : MonoBehaviour
         {
             if (choice.image != null) choice.image.color = new Color(0.35f, 1f, 0.55f, 1f);
             if (audioSource != null && successSound != null) audioSource.PlayOneShot(successSound);
-            yield return new UnityEngine.WaitForSeconds(0.12f);
+            yield return new WaitForSeconds(0.12f);
 
             if (LoadingManager.Instance != null && successTargetPanel != null)
                 LoadingManager.Instance.ShowLoadingAndOpen(successTargetPanel, this.gameObject, -1f, -1f);
@@ -169,13 +169,13 @@ public class ImageCaptchaVerification : MonoBehaviour
         // 错误反馈
         if (choice.image != null) choice.image.color = new Color(1f, 0.35f, 0.35f, 1f);
         if (audioSource != null && errorSound != null) audioSource.PlayOneShot(errorSound);
-        yield return new UnityEngine.WaitForSeconds(0.2f);
+        yield return new WaitForSeconds(0.2f);
 
         // 错误时强制刷新当前面板，确保完全回到初始验证界面
         if (LoadingManager.Instance != null)
         {
             LoadingManager.Instance.ShowLoadingAndOpen(this.gameObject, this.gameObject, -1f, -1f);
-            yield return new UnityEngine.WaitForSeconds(0.1f);
+            yield return new WaitForSeconds(0.1f);
             ShuffleImages();
             ResetChoicesVisuals();
             isBusy = false;
@@ -184,7 +184,7 @@ public class ImageCaptchaVerification : MonoBehaviour
         {
             ShuffleImages();
             ResetChoicesVisuals();
-            yield return new UnityEngine.WaitForSeconds(1f);
+            yield return new WaitForSeconds(1f);
             isBusy = false;
         }
     }
