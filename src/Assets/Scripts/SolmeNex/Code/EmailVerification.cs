@@ -111,7 +111,7 @@ public class EmailVerification : MonoBehaviour
             }
 
             // 创建按钮节点
-            GameObject btnObj = new GameObject("Btn_" + (string.IsNullOrEmpty(digit) ? "Empty" : digit));
+            GameObject btnObj = new GameObject("Btn_" + digit);
             btnObj.transform.SetParent(gridContainer.transform, false);
             
             // 创建背景色块让它看起来像实体按钮
@@ -140,8 +140,7 @@ public class EmailVerification : MonoBehaviour
             txt.color = Color.black;
 
             Button newBtn = btnObj.AddComponent<Button>();
-            string capturedDigit = digit;
-            newBtn.onClick.AddListener(() => OnNumpadClicked(capturedDigit));
+            newBtn.onClick.AddListener(() => OnNumpadClicked(digit));
         }
     }
 

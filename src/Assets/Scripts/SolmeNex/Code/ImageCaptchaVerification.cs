@@ -80,8 +80,7 @@ public class ImageCaptchaVerification : MonoBehaviour
             btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(() => OnChoiceClicked(index));
 
-            Transform target = c.image.transform;
-            c.originalScale = target.localScale;
+            c.originalScale = c.image.transform.localScale;
             c.originalColor = c.image.color;
         }
     }
@@ -109,8 +108,7 @@ public class ImageCaptchaVerification : MonoBehaviour
         foreach (var c in choices)
         {
             if (c == null || c.image == null) continue;
-            Transform target = c.image.transform;
-            target.localScale = (c.originalScale == Vector3.zero) ? Vector3.one : c.originalScale;
+            c.image.transform.localScale = (c.originalScale == Vector3.zero) ? Vector3.one : c.originalScale;
             c.image.color = (c.originalColor == default(Color)) ? Color.white : c.originalColor;
         }
     }
